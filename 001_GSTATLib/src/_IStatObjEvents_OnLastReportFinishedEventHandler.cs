@@ -1,0 +1,4 @@
+namespace GSTATLib
+{
+	public delegate void _IStatObjEvents_OnLastReportFinishedEventHandler();
+}
