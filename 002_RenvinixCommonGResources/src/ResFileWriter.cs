@@ -85,7 +85,7 @@ namespace Renvinix.Common.GResources
 			}
 
 
-			private string m_sResFullPath;
+			internal string m_sResFullPath;
 			internal IResourceWriter m_oIResWriter;
 		}
 
@@ -141,13 +141,13 @@ namespace Renvinix.Common.GResources
 
 		
 		/// <summary>
-		/// Returns the outer class's own field, which no code shown assigns, so this is null.
+		/// The path of the file written, as the writer built it; null for an undefined file type.
 		/// </summary>
 		public string Name
 		{ 
 			get 
 			{
-				return m_sResFullPath;
+				return m_oResWriter.m_sResFullPath;
 			}
 		}
 

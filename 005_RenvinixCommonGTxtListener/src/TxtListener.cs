@@ -174,26 +174,25 @@ namespace Renvinix.Common.GTxtListener
 
 
 
-				// Later checks overwrite earlier ones, so severity 2 prints "ERRORS and
-				// WARNINGS"... actually 2 passes all checks and ends as "ERRORS, WARNINGS and
-				// INFO"; any value above 4 prints an empty line.
-				if (iSev <= 2)
+				// Names the severity in force: 1 or less, 2, 3 and 4 each have their own text;
+				// any value above 4 prints an empty line.
+				if (iSev <= 1)
 
 					sStr = "FATAL ERRORS only";
 
-				if (iSev <= 2)
+				if (iSev == 2)
 
 					sStr = "ERRORS only";
 
 
 
-				if (iSev <= 3)
+				if (iSev == 3)
 
 					sStr = "ERRORS and WARNINGS";
 
 
 
-				if (iSev <= 4)
+				if (iSev == 4)
 
 					sStr = "ERRORS, WARNINGS and INFO";
 
@@ -255,9 +254,8 @@ namespace Renvinix.Common.GTxtListener
 
 
 
-				// Reported line is one less than the frame's line number, e.g. a call on line 120
-				// is printed as 119.
-				int iLineNumber = objStackFrame.GetFileLineNumber() - 1;
+				// The line of the call, e.g. a trace on line 120 is printed as 120.
+				int iLineNumber = objStackFrame.GetFileLineNumber();
 
 				Write(" <" + Path.GetFileName(sFileName) + ":" + iLineNumber.ToString() + ":" + sStackFrameMethod + ">");
 
