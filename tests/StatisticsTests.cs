@@ -6,7 +6,6 @@ using Xunit;
 
 namespace Renvinix.Tests
 {
-	[Collection("StatCaller")]
 	public class StatisticsTests
 	{
 		private readonly string m_sFile = Path.GetTempFileName();
