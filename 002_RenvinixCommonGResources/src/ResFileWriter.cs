@@ -272,7 +272,5 @@ namespace Renvinix.Common.GResources
 
 
 		private FileWriter m_oResWriter;
-
-		private string m_sResFullPath;
 	}
 }

@@ -220,10 +220,10 @@ namespace GSTATLib
 
 			internal void Notify()
 			{
-				_IStatObjEvents[] aSinks;
+				List<_IStatObjEvents> aSinks;
 				lock (m_Sinks)
 				{
-					aSinks = new List<_IStatObjEvents>(m_Sinks.Values).ToArray();
+					aSinks = new List<_IStatObjEvents>(m_Sinks.Values);
 				}
 
 				foreach (_IStatObjEvents sink in aSinks)
