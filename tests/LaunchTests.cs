@@ -13,7 +13,7 @@ namespace Renvinix.Tests
 
 		private static int Run(string in_sDir, out string out_sOutput)
 		{
-			ProcessStartInfo info = new ProcessStartInfo(Path.Combine(in_sDir, "vCoachLaunch.exe"), "first \"with space\"");
+			ProcessStartInfo info = new ProcessStartInfo(Path.Combine(in_sDir, "vCoachLaunch.exe"), "first \"with space\" \"dir\\\\\" \"say \\\"hi\\\"\"");
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
 			using (Process proc = Process.Start(info))
@@ -43,8 +43,8 @@ namespace Renvinix.Tests
 					key.DeleteValue("Renvinix.Tests");
 			}
 
-			Assert.Equal(3, iExitCode);
-			Match match = Regex.Match(sOutput, "^first\r?\nwith space\r?\ntempdir=(.+?)\r?\n$");
+			Assert.Equal(5, iExitCode);
+			Match match = Regex.Match(sOutput, "^first\r?\nwith space\r?\ndir\\\\\r?\nsay \"hi\"\r?\ntempdir=(.+?)\r?\n$");
 			Assert.True(match.Success, sOutput);
 			Assert.False(Directory.Exists(match.Groups[1].Value));
 

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
 namespace vCoachLaunch {
@@ -17,9 +18,10 @@ namespace vCoachLaunch {
 				return -1;
 
 			string cl = "";
-			// Each argument is wrapped in quotes as given; embedded quotes are not escaped.
+			// Each argument is wrapped in quotes; its quotes, and the backslashes before them or
+			// before the closing quote, are escaped, so the application gets it as given.
 			foreach (string s in args)
-				cl += "\"" + s + "\" ";
+				cl += "\"" + Regex.Replace(Regex.Replace(s, @"(\\*)""", @"$1$1\"""), @"(\\+)\z", "$1$1") + "\" ";
 				
 			int ret = -1;
 
@@ -109,10 +111,14 @@ namespace vCoachLaunch {
 					// Match is case-insensitive and exact: only the launcher's own folder passes,
 					// not its subfolders. ExpandString values are compared unexpanded.
 					if (string.Compare(val, currDir, true) == 0)
+					{
+						RegKeyVcoach.Close();
 						return true;
+					}
 				}
 			}
 
+			RegKeyVcoach.Close();
 			return false;
 
 		}
