@@ -54,6 +54,7 @@ namespace Renvinix.Tests
 			Assert.IsType<Plugin>(PluginsLoader.Validate(typeof(Plugin).Assembly, "Renvinix.Tests.IPlugin"));
 			Assert.Null(PluginsLoader.Validate(typeof(Plugin).Assembly, "IPlugin"));
 			Assert.IsType<StringBuilder>(PluginsLoader.Activate(typeof(Plugin).Assembly, "System.Text.StringBuilder", true));
+			Assert.IsType<StringBuilder>(PluginsLoader.Activate(typeof(Plugin).Assembly, typeof(StringBuilder).AssemblyQualifiedName, true));
 			Assert.Null(PluginsLoader.Activate(typeof(Plugin).Assembly, "System.Text.StringBuilder", false));
 		}
 
@@ -66,7 +67,10 @@ namespace Renvinix.Tests
 				failed.Add(name);
 				return typeof(Plugin).Assembly;
 			};
+			PluginsLoader.LoadAssemblyFailureDelegater other = delegate (AppDomain domain, string name) { return null; };
+			PluginsLoader.LoadAssemblyFailureEvent += other;
 			PluginsLoader.LoadAssemblyFailureEvent += callback;
+			PluginsLoader.LoadAssemblyFailureEvent -= other;
 			try
 			{
 				Assert.IsType<Plugin>(PluginsLoader.Activate("NoSuchPlugins", "Renvinix.Tests.Plugin"));
@@ -188,6 +192,35 @@ namespace Renvinix.Tests
 			Assert.Equal(new[] { "left" }, runs);
 			Assert.Equal(0, queue.Count);
 			gate.Set();
+		}
+
+		[Fact]
+		public void TheWorkerPassesOverAClearedQueueAndKeepsServing()
+		{
+			ThreadQueue queue = new ThreadQueue();
+			ManualResetEvent gate = new ManualResetEvent(false);
+			ManualResetEvent done = new ManualResetEvent(false);
+			queue.AddWorkItem(new Func<bool>(gate.WaitOne));
+			queue.AddWorkItem(new Func<bool>(done.Set));
+			queue.Clear();
+			gate.Set();
+
+			Assert.True(System.Threading.Tasks.Task.Run(() => queue.AddWorkItem(new Func<bool>(done.Set))).Wait(5000));
+			Assert.True(done.WaitOne(5000));
+			queue.Dispose();
+		}
+
+		[Fact]
+		public void TheGlobalQueueDoesNotKeepTheProcessAlive()
+		{
+			using (ManualResetEvent done = new ManualResetEvent(false))
+			{
+				bool bBackground = false;
+				GlobalThreadQueue.Queue.AddWorkItem(new Action(() => { bBackground = Thread.CurrentThread.IsBackground; done.Set(); }));
+
+				Assert.True(done.WaitOne(5000));
+				Assert.True(bBackground);
+			}
 		}
 	}
 }

@@ -95,7 +95,7 @@ namespace Renvinix.Common.GUtilities
 
                     if (typeToCreate != null)
                     {
-                        returnValue = Activate(typeToCreate.Assembly, in_sTypeName);
+                        returnValue = Activate(typeToCreate.Assembly, typeToCreate.FullName);
                     }
                 }
             }
@@ -126,10 +126,10 @@ namespace Renvinix.Common.GUtilities
 
             remove
             {
-                // Removing one callback also detaches the domain handler, even when other
-                // callbacks are still registered in m_LoadAssemblyFailureCallback.
-                AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(AssemblyResolveHandler);
+                // The domain handler is detached only with the last callback.
                 m_LoadAssemblyFailureCallback -= value;
+                if (m_LoadAssemblyFailureCallback == null)
+                    AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(AssemblyResolveHandler);
             }
         }
 
@@ -147,8 +147,9 @@ namespace Renvinix.Common.GUtilities
 
             remove
             {
-                AppDomain.CurrentDomain.TypeResolve -= new ResolveEventHandler(TypeResolveHandler);
                 m_LoadTypeFailureCallback -= value;
+                if (m_LoadTypeFailureCallback == null)
+                    AppDomain.CurrentDomain.TypeResolve -= new ResolveEventHandler(TypeResolveHandler);
             }
         }
 

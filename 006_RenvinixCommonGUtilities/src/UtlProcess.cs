@@ -171,22 +171,21 @@ namespace Renvinix.Common.GUtilities
                 string shortName = Process.GetCurrentProcess().ProcessName;
                 Trace.WriteLineIf(TraceConfig.TraceInfo, "TM ShortName = " + shortName);
 
-                // Opened writable, so this call needs write access to the service key, or it
-                // throws and returns false.
-                RegistryKey subKey = key.OpenSubKey(shortName, true);
+                // Opened for reading only, so no write access to the service key is needed.
+                RegistryKey subKey = key.OpenSubKey(shortName);
+                sys.Close();
+                keySys.Close();
+                key.Close();
                 if (subKey != null)
                 {
                     bIsService = true;
                     // A missing Type value makes the cast throw, which is caught; bIsService is
-                    // already true by then.
-                    int iServiceTypeValue = (int)subKey.GetValue("Type");
-                    out_bInteractWithDesktop = iServiceTypeValue == 0x110;
+                    // already true by then, and every key is closed.
+                    object oServiceType = subKey.GetValue("Type");
                     subKey.Close();
+                    int iServiceTypeValue = (int)oServiceType;
+                    out_bInteractWithDesktop = iServiceTypeValue == 0x110;
                 }
-
-                sys.Close();
-                keySys.Close();
-                key.Close();
             }
             catch (Exception e)
             {
@@ -199,9 +198,17 @@ namespace Renvinix.Common.GUtilities
 
         public bool SetProcessor(UInt32 in_uiNumProcessor, int in_iID)
         {
-            // GetProcessById throws rather than returning null when the ID is not running.
-            Process process = m_szMachineName != null && m_szMachineName != "" ? Process.GetProcessById(in_iID, m_szMachineName) :
-                                                                                 Process.GetProcessById(in_iID);
+            // GetProcessById throws rather than returning null when the ID is not running, which
+            // is taken as no process.
+            Process process = null;
+            try
+            {
+                process = m_szMachineName != null && m_szMachineName != "" ? Process.GetProcessById(in_iID, m_szMachineName) :
+                                                                             Process.GetProcessById(in_iID);
+            }
+            catch (ArgumentException)
+            {
+            }
             if (process == null)
 			{
 				return false;

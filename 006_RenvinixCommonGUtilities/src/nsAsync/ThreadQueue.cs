@@ -69,8 +69,10 @@ namespace Renvinix.Common.GUtilities.nsAsync
 			m_StartEvent		= new AutoResetEvent(false);
 
 			// The queue owns one worker thread per instance, and all items run on it in FIFO
-			// order.
+			// order; it is a background thread, so a queue never disposed does not keep the
+			// process alive.
 			m_WorkingThread		= new Thread(new ThreadStart(ProcessQueuedWorkItems));
+			m_WorkingThread.IsBackground = true;
 			m_WorkingThread.Priority = in_ePriority;
 			m_WorkingThread.Start();
 
@@ -186,7 +188,7 @@ namespace Renvinix.Common.GUtilities.nsAsync
 
 		/// <summary>
 		/// Drops pending items without invoking them; the event may still be set, so the worker can
-		/// wake to an empty queue.
+		/// wake to an empty queue, which it passes over.
 		/// </summary>
 		public void Clear()
 		{
@@ -233,6 +235,13 @@ namespace Renvinix.Common.GUtilities.nsAsync
 
 					// lock work item queue
 					m_QueueLock.AcquireWriterLock(-1);  
+
+					// After a Clear the event may still be set with nothing queued.
+					if (m_WorkItems.Count == 0)
+					{
+						m_QueueLock.ReleaseWriterLock();
+						continue;
+					}
 
 					// Remove item from queue
 					poppedWorkItem = m_WorkItems.Dequeue() as WorkItem;
