@@ -42,6 +42,28 @@ namespace Renvinix.Tests
 			Assert.False(TraceConfig.TraceInfo);
 		}
 
+		private static void ReadSwitch()
+		{
+			System.AppDomain.CurrentDomain.SetData("flags", TraceConfig.TraceInfo + " " + TraceConfig.TraceVerbose);
+		}
+
+		[Fact]
+		public void AnUnreadableTracingSectionGivesTheDefaults()
+		{
+			File.WriteAllText(PathOf("broken.config"), "<configuration><configSections><section name=\"Tracing\" type=\"No.Such.Handler, NoSuchAssembly\" /></configSections><Tracing /></configuration>");
+			System.AppDomainSetup setup = new System.AppDomainSetup { ApplicationBase = System.AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = PathOf("broken.config") };
+			System.AppDomain domain = System.AppDomain.CreateDomain("broken", null, setup);
+			try
+			{
+				domain.DoCallBack(ReadSwitch);
+				Assert.Equal("True False", domain.GetData("flags"));
+			}
+			finally
+			{
+				System.AppDomain.Unload(domain);
+			}
+		}
+
 		[Fact]
 		public void SwitchClampsAndSetsFlagsCumulatively()
 		{
@@ -49,7 +71,8 @@ namespace Renvinix.Tests
 
 			traceSwitch.Level = (TraceLevel)9;
 			Assert.Equal(TraceLevel.Off, traceSwitch.Level);
-			Assert.True(traceSwitch.TraceOff && traceSwitch.TraceVerbose && traceSwitch.TraceFatal);
+			Assert.True(traceSwitch.TraceOff);
+			Assert.False(traceSwitch.TraceVerbose || traceSwitch.TraceInfo || traceSwitch.TraceWarning || traceSwitch.TraceError || traceSwitch.TraceFatal);
 
 			traceSwitch.Level = TraceLevel.Warning;
 			Assert.True(traceSwitch.TraceWarning && traceSwitch.TraceError && traceSwitch.TraceFatal);

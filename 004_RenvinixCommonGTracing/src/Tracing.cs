@@ -135,6 +135,8 @@ namespace Renvinix.Common.GTracing
 			}
 			catch(Exception)
 			{
+				// A section that cannot be read gives the defaults, as a missing one does.
+				m_oCommonTracingSetting = new CommonTracingSetting();
 			}
 		}
 	}
