@@ -70,8 +70,8 @@ namespace Renvinix.Common.GStatistics
             else if (statData is StatEventItems)
             {
                 StatEventItems specializedStatGroupingData = statData as StatEventItems;
-                // Live list is read outside its lock while being converted; concurrent Add or
-                // Remove on the same object can throw or skip entries.
+                // A copy of the pairs, so concurrent Add or Remove on the same object does not
+                // change it while it is converted.
                 List<KeyValuePair<string, string>> pairs = specializedStatGroupingData.Pairs;
 
                 // An empty group yields a zero-length array, which is still sent.

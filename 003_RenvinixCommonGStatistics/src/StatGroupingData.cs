@@ -64,8 +64,8 @@ namespace Renvinix.Common.GStatistics
         }
 
         /// <summary>
-        /// Returns the live list, not a copy; the lock covers only the return, so callers that
-        /// iterate it race with Add and Remove.
+        /// Returns a copy taken under the lock, so callers that iterate it do not race with Add
+        /// and Remove.
         /// </summary>
         internal List<KeyValuePair<string, string>> Pairs
         {
@@ -73,7 +73,7 @@ namespace Renvinix.Common.GStatistics
             {
                 lock (m_locker)
                 {
-                    return m_pairs;
+                    return new List<KeyValuePair<string, string>>(m_pairs);
                 }
             }
         }
