@@ -87,9 +87,8 @@ namespace Renvinix.Common.GTxtListener
 
 				{
 
-					// Several threads may each create an instance before the first assignment is
-					// seen, since the null check is not repeated inside the lock;
-					// ReadStreamSettings can then run more than once.
+					// The null check is repeated inside the lock, so only the first thread creates
+					// the instance and ReadStreamSettings runs once.
 					if (m_oInstance == null)
 
 					{
@@ -98,7 +97,9 @@ namespace Renvinix.Common.GTxtListener
 
 						{
 
-							m_oInstance = new Settings();
+							if (m_oInstance == null)
+
+								m_oInstance = new Settings();
 
 						}
 
