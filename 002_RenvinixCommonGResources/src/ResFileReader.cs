@@ -45,10 +45,10 @@ namespace Renvinix.Common.GResources
 
 						case EResFileExt.resx:
 						{
-							// The whole XML text is read into memory, and the stream reader is not
-							// disposed.
-							StreamReader r = File.OpenText(sResFileName);
-							m_oIResReader = ResXResourceReader.FromFileContents(r.ReadToEnd());
+							// The whole XML text is read into memory, and the stream reader is
+							// closed right after.
+							using (StreamReader r = File.OpenText(sResFileName))
+								m_oIResReader = ResXResourceReader.FromFileContents(r.ReadToEnd());
 						} break;
 						default:
 						{
@@ -142,8 +142,8 @@ namespace Renvinix.Common.GResources
 				// threads.
 				lock (this)
 				{
-					// Value throws before the first MoveNext or after the end; the catch then
-					// reads Key, which throws again and escapes.
+					// Value throws before the first MoveNext or after the end; Key would too, so
+					// the catch names no entry and returns null.
 					object oImage = m_oResEnum.Value;
 					// An entry of another type gives a null value while the key is still returned.
 					out_oImage = oImage as Image;
@@ -152,7 +152,7 @@ namespace Renvinix.Common.GResources
 			}
 			catch (Exception oE)
 			{
-				Trace.WriteLineIf(TraceConfig.TraceError, "Reading image with name =" + m_oResEnum.Key.ToString() + " has failed due to: " + oE.Message); 
+				Trace.WriteLineIf(TraceConfig.TraceError, "Reading image has failed due to: " + oE.Message); 
 				out_oImage = null;
 				return null;
 			}
@@ -173,7 +173,7 @@ namespace Renvinix.Common.GResources
 			}
 			catch (Exception oE)
 			{
-				Trace.WriteLineIf(TraceConfig.TraceError, "Reading current bitmap with name = " + m_oResEnum.Key.ToString() + " has failed due to :" + oE.Message);
+				Trace.WriteLineIf(TraceConfig.TraceError, "Reading current bitmap has failed due to :" + oE.Message);
 				out_oBitmap = null;
 				return null;
 			}
@@ -195,7 +195,7 @@ namespace Renvinix.Common.GResources
 			}
 			catch (Exception oE)
 			{
-				Trace.WriteLineIf(TraceConfig.TraceError, "Reading blob with name =" + m_oResEnum.Key.ToString() + " has failed due to: " + oE.Message); 
+				Trace.WriteLineIf(TraceConfig.TraceError, "Reading blob has failed due to: " + oE.Message); 
 				out_oBytes = null;
 				return null;
 			}
@@ -217,7 +217,7 @@ namespace Renvinix.Common.GResources
 			}
 			catch (Exception oE)
 			{
-				Trace.WriteLineIf(TraceConfig.TraceError, "Reading icon with name =" + m_oResEnum.Key.ToString() + " has failed due to: " + oE.Message); 
+				Trace.WriteLineIf(TraceConfig.TraceError, "Reading icon has failed due to: " + oE.Message); 
 				out_oIcon = null;
 				return null;
 			}
@@ -239,7 +239,7 @@ namespace Renvinix.Common.GResources
 			}
 			catch (Exception oE)
 			{
-				Trace.WriteLineIf(TraceConfig.TraceError, "Reading text with name =" + m_oResEnum.Key.ToString() + " has failed due to: " + oE.Message); 
+				Trace.WriteLineIf(TraceConfig.TraceError, "Reading text has failed due to: " + oE.Message); 
 				out_sText = null;
 				return null;
 			}

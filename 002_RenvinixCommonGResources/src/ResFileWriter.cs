@@ -158,12 +158,14 @@ namespace Renvinix.Common.GResources
 		{
 			try
 			{
-				// Add calls on an undefined file type fail on a null writer and are only logged.
+				// Add calls on an undefined file type fail on a null writer; a failed Add is logged
+				// and passed on to the caller.
 				m_oResWriter.m_oIResWriter.AddResource(in_sName, in_oImage);
 			}
 			catch (Exception oE)
 			{
 				Trace.WriteLineIf(TraceConfig.TraceError, "writing image with name = " + in_sName + " due to :" + oE.Message);
+				throw;
 			}
 		}
 
@@ -179,6 +181,7 @@ namespace Renvinix.Common.GResources
 			catch (Exception oE)
 			{
 				Trace.WriteLineIf(TraceConfig.TraceError, "writing bitmap with name = " + in_sName + " due to :" + oE.Message);
+				throw;
 			}
 		}
 
@@ -195,6 +198,7 @@ namespace Renvinix.Common.GResources
 			catch (Exception oE)
 			{
 				Trace.WriteLineIf(TraceConfig.TraceError, "writing icon with name = "  + in_sName + " due to :" + oE.Message);
+				throw;
 			}
 		}
 
@@ -211,6 +215,7 @@ namespace Renvinix.Common.GResources
 			catch (Exception oE)
 			{
 				Trace.WriteLineIf(TraceConfig.TraceError, "writing blob with name = " + in_sName + " due to :" + oE.Message);
+				throw;
 			}
 		}
 
@@ -226,6 +231,7 @@ namespace Renvinix.Common.GResources
 			catch (Exception oE)
 			{
 				Trace.WriteLineIf(TraceConfig.TraceError, "writing text with name = " + in_sName + " due to :" + oE.Message);
+				throw;
 			}
 		}
 
@@ -247,6 +253,7 @@ namespace Renvinix.Common.GResources
 			catch (Exception oE)
 			{
 				Trace.WriteLineIf(TraceConfig.TraceError, "writing content of the input stream with name = " + in_sName + " due to :" + oE.Message);
+				throw;
 			}
 		}
 
