@@ -83,21 +83,23 @@ namespace Renvinix.Common.GTracing
 			// example, 4 sets Info, Warning, Error and Fatal, and 0 sets none; 6, Off, sets Off
 			// alone.
 			if (in_iValue >= 6) m_bTraceOff = true;
+			// Off passes none of the level thresholds below.
+			if (m_bTraceOff) in_iValue = 0;
 
 			m_bTraceVerbose=false;  
-			if (in_iValue >= 5 && !m_bTraceOff) m_bTraceVerbose = true;
+			if (in_iValue >= 5) m_bTraceVerbose = true;
 
 			m_bTraceInfo=false;  
-			if (in_iValue >= 4 && !m_bTraceOff) m_bTraceInfo = true;
+			if (in_iValue >= 4) m_bTraceInfo = true;
 
 			m_bTraceWarning = false;  
-			if (in_iValue >= 3 && !m_bTraceOff) m_bTraceWarning = true;
+			if (in_iValue >= 3) m_bTraceWarning = true;
 
 			m_bTraceError=false;  
-			if (in_iValue >= 2 && !m_bTraceOff) m_bTraceError = true;
+			if (in_iValue >= 2) m_bTraceError = true;
 
 			m_bTraceFatal = false;  
-			if (in_iValue >= 1 && !m_bTraceOff) m_bTraceFatal = true;
+			if (in_iValue >= 1) m_bTraceFatal = true;
 		}
 	}
 }
