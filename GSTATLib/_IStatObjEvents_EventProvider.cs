@@ -51,13 +51,13 @@ namespace GSTATLib
                         {
                             Init();
                         }
-                        _IStatObjEvents_SinkHelper _IStatObjEvents_SinkHelper = new _IStatObjEvents_SinkHelper();
+                        _IStatObjEvents_SinkHelper sinkHelper = new _IStatObjEvents_SinkHelper();
                         int cookie = 0;
-                        m_ConnectionPoint.Advise(_IStatObjEvents_SinkHelper, out cookie);
+                        m_ConnectionPoint.Advise(sinkHelper, out cookie);
                         // The cookie is kept so that remove can pass it to Unadvise.
-                        _IStatObjEvents_SinkHelper.m_dwCookie = cookie;
-                        _IStatObjEvents_SinkHelper.m_OnLastReportFinishedDelegate = value;
-                        m_aEventSinkHelpers.Add(_IStatObjEvents_SinkHelper);
+                        sinkHelper.m_dwCookie = cookie;
+                        sinkHelper.m_OnLastReportFinishedDelegate = value;
+                        m_aEventSinkHelpers.Add(sinkHelper);
                     }
                     finally
                     {

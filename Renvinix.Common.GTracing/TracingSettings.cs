@@ -188,7 +188,7 @@ namespace Renvinix.Common.GTracing
 		/// These defaults apply when an attribute is missing: Info severity, and every flag on
 		/// except the full name.
 		/// </summary>
-		private uint m_iSeverutyLevel=(uint)(TraceLevel.Info);
+		private uint m_iSeverityLevel=(uint)(TraceLevel.Info);
 		private bool m_bTraceDateTime=true;
 		private bool m_bTraceMethodName=true;
 		private bool m_bTraceFullName;
@@ -202,12 +202,12 @@ namespace Renvinix.Common.GTracing
 			{
 				// A non-numeric value keeps the default. The value is not range-checked here,
 				// because TraceSwitch clamps it later.
-				m_iSeverutyLevel = Convert.ToUInt32(in_sLevel);
+				m_iSeverityLevel = Convert.ToUInt32(in_sLevel);
 			}
 			catch{}
 		}
 
-		public uint Severity { get{return m_iSeverutyLevel;}}
+		public uint Severity { get{return m_iSeverityLevel;}}
 
 		internal string TraceDateTime
 		{

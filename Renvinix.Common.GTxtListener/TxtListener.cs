@@ -166,11 +166,11 @@ namespace Renvinix.Common.GTxtListener
 
 
 
-				string sStr;
+				string sSeverityText;
 
 
 
-				sStr = "";
+				sSeverityText = "";
 
 
 
@@ -178,27 +178,27 @@ namespace Renvinix.Common.GTxtListener
 				// any value above 4 prints an empty line.
 				if (iSev <= 1)
 
-					sStr = "FATAL ERRORS only";
+					sSeverityText = "FATAL ERRORS only";
 
 				if (iSev == 2)
 
-					sStr = "ERRORS only";
+					sSeverityText = "ERRORS only";
 
 
 
 				if (iSev == 3)
 
-					sStr = "ERRORS and WARNINGS";
+					sSeverityText = "ERRORS and WARNINGS";
 
 
 
 				if (iSev == 4)
 
-					sStr = "ERRORS, WARNINGS and INFO";
+					sSeverityText = "ERRORS, WARNINGS and INFO";
 
 
 
-				base.WriteLine(sStr);
+				base.WriteLine(sSeverityText);
 
 
 

@@ -107,7 +107,7 @@ namespace Renvinix.Common.GUtilities
 
         #region events
         public delegate Assembly LoadAssemblyFailureDelegater(AppDomain in_oDomain, string in_sAssemblyName);
-        public delegate Assembly LoadTypeFailureDelegater(AppDomain in_oDomain, string in_sAssemblyName);
+        public delegate Assembly LoadTypeFailureDelegater(AppDomain in_oDomain, string in_sTypeName);
 
         private static LoadAssemblyFailureDelegater m_LoadAssemblyFailureCallback;
         private static LoadTypeFailureDelegater m_LoadTypeFailureCallback;
@@ -194,12 +194,12 @@ namespace Renvinix.Common.GUtilities
 
                 // For TypeResolve, args.Name holds the type name that failed, not an assembly
                 // name.
-                string sAssemblyName = args.Name;
-                Trace.WriteLineIf(TraceConfig.TraceWarning, "Load of type :" + sAssemblyName + " in domain :" + domain.FriendlyName + " failed");
+                string sTypeName = args.Name;
+                Trace.WriteLineIf(TraceConfig.TraceWarning, "Load of type :" + sTypeName + " in domain :" + domain.FriendlyName + " failed");
 
                 if (m_LoadTypeFailureCallback != null)
                 {
-                    returnValue = m_LoadTypeFailureCallback(domain, sAssemblyName);
+                    returnValue = m_LoadTypeFailureCallback(domain, sTypeName);
                 }
                 else
                 {

@@ -164,18 +164,18 @@ namespace Renvinix.Common.GUtilities
 
             try 
             {
-                RegistryKey sys = Registry.LocalMachine.OpenSubKey("System");
-                RegistryKey keySys = sys.OpenSubKey("CurrentControlSet");
-                RegistryKey key = keySys.OpenSubKey("Services");
+                RegistryKey keySystem = Registry.LocalMachine.OpenSubKey("System");
+                RegistryKey keyControlSet = keySystem.OpenSubKey("CurrentControlSet");
+                RegistryKey keyServices = keyControlSet.OpenSubKey("Services");
 
                 string shortName = Process.GetCurrentProcess().ProcessName;
                 Trace.WriteLineIf(TraceConfig.TraceInfo, "TM ShortName = " + shortName);
 
                 // Opened for reading only, so no write access to the service key is needed.
-                RegistryKey subKey = key.OpenSubKey(shortName);
-                sys.Close();
-                keySys.Close();
-                key.Close();
+                RegistryKey subKey = keyServices.OpenSubKey(shortName);
+                keySystem.Close();
+                keyControlSet.Close();
+                keyServices.Close();
                 if (subKey != null)
                 {
                     bIsService = true;
