@@ -27,7 +27,7 @@ namespace GSTATLib
 		{
 			IConnectionPoint pConnPt = null;
 
-			Guid guid = new Guid(new byte[] {0xE3, 0xD7, 0xB7, 0x44, 0xEC, 0xE7, 0xC9, 0x46, 0x88, 0x2C, 0x40, 0x62, 0x4A, 0x2A, 0x53, 0xA2});
+			Guid guid = typeof(_IStatObjEvents).GUID;
 			m_ConnectionPointContainer.FindConnectionPoint(ref guid, out pConnPt);
 			m_ConnectionPoint = (IConnectionPoint) pConnPt;
 				

@@ -124,13 +124,13 @@ namespace Renvinix.Common.GTracing
 		{
 			// A count of one leaves no slot for a backup, so it is treated like a single log file.
 			if(in_iMaxFileCount == 1)
-				in_iMaxFileCount = 0;
+				in_iMaxFileCount = ONLY_ONE_LOG_FILE;
 
 			if(in_lMaxFileLength < 0)
 				in_lMaxFileLength = NO_FILE_SIZE_LIMIT;
 
 			if(in_iMaxFileCount < 0)
-				in_iMaxFileCount = 0;
+				in_iMaxFileCount = ONLY_ONE_LOG_FILE;
 
 			m_lMaxFileLength = in_lMaxFileLength;
 			m_iMaxFileCount = in_iMaxFileCount;

@@ -72,34 +72,34 @@ namespace Renvinix.Common.GTracing
 			// at the trace level.
 			in_iValue = in_iValue < 0 ? 0: in_iValue;
 			// The value is clamped to the range 0 to 6, so 9 acts as 6 and -2 acts as 0.
-			in_iValue = in_iValue > 6 ? 6: in_iValue; 
+			in_iValue = in_iValue > (int)TraceLevel.Off ? (int)TraceLevel.Off: in_iValue; 
 
 			// Set the level
 			m_enumLevel = (TraceLevel)in_iValue;
 
-			// Set the falgs
+			// Set the flags
 			m_bTraceOff=false;  
 			// The flags are cumulative: level n sets every flag whose threshold is at most n. For
 			// example, 4 sets Info, Warning, Error and Fatal, and 0 sets none; 6, Off, sets Off
 			// alone.
-			if (in_iValue >= 6) m_bTraceOff = true;
+			if (in_iValue >= (int)TraceLevel.Off) m_bTraceOff = true;
 			// Off passes none of the level thresholds below.
 			if (m_bTraceOff) in_iValue = 0;
 
 			m_bTraceVerbose=false;  
-			if (in_iValue >= 5) m_bTraceVerbose = true;
+			if (in_iValue >= (int)TraceLevel.Verbose) m_bTraceVerbose = true;
 
 			m_bTraceInfo=false;  
-			if (in_iValue >= 4) m_bTraceInfo = true;
+			if (in_iValue >= (int)TraceLevel.Info) m_bTraceInfo = true;
 
 			m_bTraceWarning = false;  
-			if (in_iValue >= 3) m_bTraceWarning = true;
+			if (in_iValue >= (int)TraceLevel.Warning) m_bTraceWarning = true;
 
 			m_bTraceError=false;  
-			if (in_iValue >= 2) m_bTraceError = true;
+			if (in_iValue >= (int)TraceLevel.Error) m_bTraceError = true;
 
 			m_bTraceFatal = false;  
-			if (in_iValue >= 1) m_bTraceFatal = true;
+			if (in_iValue >= (int)TraceLevel.Fatal) m_bTraceFatal = true;
 		}
 	}
 }

@@ -174,25 +174,25 @@ namespace Renvinix.Common.GTxtListener
 
 
 
-				// Names the severity in force: 1 or less, 2, 3 and 4 each have their own text;
-				// any value above 4 prints an empty line.
-				if (iSev <= 1)
+				// Names the severity in force: Fatal or less, Error, Warning and Info each have their
+				// own text; any value above Info prints an empty line.
+				if (iSev <= (uint)GTracing.TraceLevel.Fatal)
 
 					sSeverityText = "FATAL ERRORS only";
 
-				if (iSev == 2)
+				if (iSev == (uint)GTracing.TraceLevel.Error)
 
 					sSeverityText = "ERRORS only";
 
 
 
-				if (iSev == 3)
+				if (iSev == (uint)GTracing.TraceLevel.Warning)
 
 					sSeverityText = "ERRORS and WARNINGS";
 
 
 
-				if (iSev == 4)
+				if (iSev == (uint)GTracing.TraceLevel.Info)
 
 					sSeverityText = "ERRORS, WARNINGS and INFO";
 

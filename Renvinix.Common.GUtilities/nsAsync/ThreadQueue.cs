@@ -102,7 +102,7 @@ namespace Renvinix.Common.GUtilities.nsAsync
 			{
 				// Items still queued after the worker stops run synchronously on the disposing
 				// thread while the writer lock is held.
-				m_QueueLock.AcquireWriterLock(-1); 
+				m_QueueLock.AcquireWriterLock(Timeout.Infinite); 
 				while (m_WorkItems.Count > 0)
 				{
 					WorkItem poppedWorkItem = m_WorkItems.Dequeue() as WorkItem;
@@ -116,8 +116,7 @@ namespace Renvinix.Common.GUtilities.nsAsync
 
 		public void AddWorkItem(Delegate in_Callback, params object[] in_WorkItemParams)
 		{
-			// A timeout of -1 waits indefinitely for the lock.
-			m_QueueLock.AcquireWriterLock(-1);
+			m_QueueLock.AcquireWriterLock(Timeout.Infinite);
             
 			WorkItem newItem = new WorkItem(in_Callback, in_WorkItemParams);
 			m_WorkItems.Enqueue(newItem);
@@ -192,7 +191,7 @@ namespace Renvinix.Common.GUtilities.nsAsync
 		/// </summary>
 		public void Clear()
 		{
-			m_QueueLock.AcquireWriterLock(-1);
+			m_QueueLock.AcquireWriterLock(Timeout.Infinite);
 			m_WorkItems.Clear();
 			m_QueueLock.ReleaseWriterLock();
 		}
@@ -202,7 +201,7 @@ namespace Renvinix.Common.GUtilities.nsAsync
 			get
 			{
 				int count = 0;
-				m_QueueLock.AcquireReaderLock(-1);
+				m_QueueLock.AcquireReaderLock(Timeout.Infinite);
 				count = m_WorkItems.Count;
 				m_QueueLock.ReleaseReaderLock();
 				return count;
@@ -234,7 +233,7 @@ namespace Renvinix.Common.GUtilities.nsAsync
 					WorkItem poppedWorkItem = null;
 
 					// lock work item queue
-					m_QueueLock.AcquireWriterLock(-1);  
+					m_QueueLock.AcquireWriterLock(Timeout.Infinite);  
 
 					// After a Clear the event may still be set with nothing queued.
 					if (m_WorkItems.Count == 0)
