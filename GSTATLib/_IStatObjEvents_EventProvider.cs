@@ -29,7 +29,7 @@ namespace GSTATLib
 
 			Guid guid = typeof(_IStatObjEvents).GUID;
 			m_ConnectionPointContainer.FindConnectionPoint(ref guid, out pConnPt);
-			m_ConnectionPoint = (IConnectionPoint) pConnPt;
+			m_ConnectionPoint = pConnPt;
 				
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}

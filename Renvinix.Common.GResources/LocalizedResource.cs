@@ -80,10 +80,9 @@ namespace Renvinix.Common.GResources
 				// Locks the manager itself so concurrent lookups on one instance are serialized.
 				lock (m_oResMgr)
 				{
-					Object oImage = m_oResMgr.GetObject(in_sName, m_oCI);
 					// A missing name or an object of another type both yield null rather than an
 					// exception.
-					return oImage as Image;
+					return m_oResMgr.GetObject(in_sName, m_oCI) as Image;
 				}
 			}
 			catch (Exception oE)
@@ -103,8 +102,7 @@ namespace Renvinix.Common.GResources
 			{
 				lock (m_oResMgr)
 				{
-					Object oBitmap = m_oResMgr.GetObject(in_sName, m_oCI);
-					return oBitmap as Bitmap;
+					return m_oResMgr.GetObject(in_sName, m_oCI) as Bitmap;
 				}
 			}
 			catch (Exception oE)
@@ -124,8 +122,7 @@ namespace Renvinix.Common.GResources
 			{
 				lock (m_oResMgr)
 				{
-					Object oIcon = m_oResMgr.GetObject(in_sName, m_oCI);
-					return oIcon as Icon;
+					return m_oResMgr.GetObject(in_sName, m_oCI) as Icon;
 				}
 			}
 			catch (Exception oE)
@@ -146,8 +143,7 @@ namespace Renvinix.Common.GResources
 				{
 					// Lookup falls back through parent cultures to the neutral resources, as
 					// ResourceManager does.
-					string sText = m_oResMgr.GetString(in_sName, m_oCI);
-					return sText;
+					return m_oResMgr.GetString(in_sName, m_oCI);
 				}
 			}
 			catch (Exception oE)
@@ -166,8 +162,7 @@ namespace Renvinix.Common.GResources
 			{
 				lock (m_oResMgr)
 				{
-					object oBytes = m_oResMgr.GetObject(in_sName, m_oCI);
-					return oBytes as byte[];
+					return m_oResMgr.GetObject(in_sName, m_oCI) as byte[];
 				}
 			}
 			catch (Exception oE)

@@ -33,8 +33,7 @@ namespace Renvinix.Common.GResources
 						(in_sNameCI == null || in_sNameCI.Length == 0 ? "" : ".") + 
 						in_sNameCI;
 
-					string sP = "." + System.Enum.GetName(typeof(EResFileExt), in_eFileType);
-					sResFileName += sP;
+					sResFileName += "." + System.Enum.GetName(typeof(EResFileExt), in_eFileType);
 
 					switch (in_eFileType)
 					{
@@ -82,8 +81,7 @@ namespace Renvinix.Common.GResources
 		/// <param name="in_sResDir"></param>
 		public ResFileReader(EResFileExt in_eFileType, string in_sBaseName, string in_sResDir)
 		{
-			CultureInfo ci = Thread.CurrentThread.CurrentCulture;
-			m_oResReader = new FileReader(in_eFileType, in_sResDir, in_sBaseName, ci.Name);
+			m_oResReader = new FileReader(in_eFileType, in_sResDir, in_sBaseName, Thread.CurrentThread.CurrentCulture.Name);
 			// A null reader from an undefined file type throws here, so construction fails.
 			m_oResEnum = m_oResReader.m_oIResReader.GetEnumerator();
 		}
@@ -144,9 +142,8 @@ namespace Renvinix.Common.GResources
 				{
 					// Value throws before the first MoveNext or after the end; Key would too, so
 					// the catch names no entry and returns null.
-					object oImage = m_oResEnum.Value;
 					// An entry of another type gives a null value while the key is still returned.
-					out_oImage = oImage as Image;
+					out_oImage = m_oResEnum.Value as Image;
 					return m_oResEnum.Key as string;
 				}
 			}
@@ -167,8 +164,7 @@ namespace Renvinix.Common.GResources
 			try
 			{
 				// Unlike the other overloads this one takes no lock.
-				object oBitmap = m_oResEnum.Value;
-				out_oBitmap = oBitmap as Bitmap;
+				out_oBitmap = m_oResEnum.Value as Bitmap;
 				return m_oResEnum.Key as string;
 			}
 			catch (Exception oE)
@@ -188,8 +184,7 @@ namespace Renvinix.Common.GResources
 			{
 				lock (this)
 				{
-					object oBytes = m_oResEnum.Value;
-					out_oBytes = oBytes as byte[];
+					out_oBytes = m_oResEnum.Value as byte[];
 					return m_oResEnum.Key as string;
 				}
 			}
@@ -210,8 +205,7 @@ namespace Renvinix.Common.GResources
 			{
 				lock (this)
 				{
-					object oIcon = m_oResEnum.Value;
-					out_oIcon = oIcon as Icon;
+					out_oIcon = m_oResEnum.Value as Icon;
 					return m_oResEnum.Key as string;
 				}
 			}
@@ -232,8 +226,7 @@ namespace Renvinix.Common.GResources
 			{
 				lock (this)
 				{
-					object oText = m_oResEnum.Value;
-					out_sText = oText as string;
+					out_sText = m_oResEnum.Value as string;
 					return m_oResEnum.Key as string;
 				}
 			}
@@ -299,10 +292,7 @@ namespace Renvinix.Common.GResources
 		private static ResourceReader CreateReader(string in_sResFullPath)
 		{
 			// The file stream stays open until the returned reader is closed.
-			FileStream oFS = new FileStream(in_sResFullPath, FileMode.Open);
-			ResourceReader oReader = new ResourceReader(oFS);
-			
-			return oReader;
+			return new ResourceReader(new FileStream(in_sResFullPath, FileMode.Open));
 		}
 
 

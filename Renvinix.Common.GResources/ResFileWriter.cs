@@ -55,9 +55,8 @@ namespace Renvinix.Common.GResources
 						
 					// The enum member name is the extension, e.g. base "Strings", culture "de-DE",
 					// resx gives "Strings.de-DE.resx".
-					string sP = "." + System.Enum.GetName(typeof(EResFileExt), 
+					m_sResFullPath += "." + System.Enum.GetName(typeof(EResFileExt), 
 								in_eFileType);
-					m_sResFullPath += sP;
 
 					// Any type other than resources, which after the IsDefined check means resx,
 					// gets the XML writer.
@@ -100,8 +99,7 @@ namespace Renvinix.Common.GResources
 		{
 			// Uses the thread culture's name; with the invariant culture the name is empty and no
 			// culture part is added.
-			CultureInfo ci = Thread.CurrentThread.CurrentCulture;
-			m_oResWriter = new FileWriter(in_eFileType, in_sResDir, in_sBaseName, ci.Name);
+			m_oResWriter = new FileWriter(in_eFileType, in_sResDir, in_sBaseName, Thread.CurrentThread.CurrentCulture.Name);
 		}
 
 		
@@ -246,8 +244,7 @@ namespace Renvinix.Common.GResources
 			try
 			{
 				// Load the file into a byte array
-				int l = (int)oBinReader.BaseStream.Length;
-				byte[] oBA = oBinReader.ReadBytes(l);
+				byte[] oBA = oBinReader.ReadBytes((int)oBinReader.BaseStream.Length);
 				m_oResWriter.m_oIResWriter.AddResource(in_sName, oBA);
 			}
 			catch (Exception oE)

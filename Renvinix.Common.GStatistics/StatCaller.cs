@@ -70,12 +70,10 @@ namespace Renvinix.Common.GStatistics
             else if (statData is StatEventItems)
             {
                 StatEventItems specializedStatGroupingData = statData as StatEventItems;
-                // A copy of the pairs, so concurrent Add or Remove on the same object does not
-                // change it while it is converted.
-                List<KeyValuePair<string, string>> pairs = specializedStatGroupingData.Pairs;
-
-                // An empty group yields a zero-length array, which is still sent.
-                object array = SafeArray(pairs);
+                // Pairs is a copy, so concurrent Add or Remove on the same object does not change
+                // it while it is converted. An empty group yields a zero-length array, which is
+                // still sent.
+                object array = SafeArray(specializedStatGroupingData.Pairs);
 
                 m_stat.SendEventGroupEvent(specializedStatGroupingData.ParentSessionID, specializedStatGroupingData.SessionID, specializedStatGroupingData.EventID, ref array);
                 return true;
@@ -83,9 +81,7 @@ namespace Renvinix.Common.GStatistics
             else if (statData is StatItemEvents)
             {
                 StatItemEvents specializedStatGroupingData = statData as StatItemEvents;
-                List<KeyValuePair<string, string>> pairs = specializedStatGroupingData.Pairs;
-
-                object array = SafeArray(pairs);
+                object array = SafeArray(specializedStatGroupingData.Pairs);
 
                 m_stat.SendItemGroupEvent(specializedStatGroupingData.ParentSessionID, specializedStatGroupingData.SessionID, specializedStatGroupingData.ItemID, ref array);
                 return true;
@@ -109,9 +105,8 @@ namespace Renvinix.Common.GStatistics
             {
                 lock (m_lockConfirmData)
                 {
-                    int flag = m_stat.StatShowConfirmFlag;
                     // Any non-zero native value counts as true.
-                    return flag == 0 ? false : true;
+                    return m_stat.StatShowConfirmFlag == 0 ? false : true;
                 }
             }
             set
@@ -129,8 +124,7 @@ namespace Renvinix.Common.GStatistics
             {
                 lock (m_lockConfirmData)
                 {
-                    string retVal = m_stat.StatGetUnconfirmedData();
-                    return retVal;
+                    return m_stat.StatGetUnconfirmedData();
                 }
             }
         }
@@ -142,8 +136,7 @@ namespace Renvinix.Common.GStatistics
                 lock (m_lockConfirmData)
                 {
                     // True maps to 1, false to 0, matching ShowConfirmDialog.
-                    int flag = value == false ? 0 : 1;
-                    m_stat.StatConfirm(flag);
+                    m_stat.StatConfirm(value == false ? 0 : 1);
                 }
             }
         }
@@ -327,7 +320,7 @@ namespace Renvinix.Common.GStatistics
         {
             int itemCount = pairs.Count;
 
-            // must be a string (otherwise com marshalling within dlls will fail) array containing issue this structure: Key=Value
+            // must be a string (otherwise com marshalling within dlls will fail) array containing this structure: Key=Value
             Array retVal = Array.CreateInstance(typeof(string), itemCount);
 
             StringBuilder pairBuilder = new StringBuilder();
@@ -337,13 +330,11 @@ namespace Renvinix.Common.GStatistics
                 {
                     KeyValuePair<string, string> pair = pairs[i];
                     pairBuilder.AppendFormat("{0}={1}", pair.Key, pair.Value);
-                    string aString = pairBuilder.ToString();
                     // 1 dimensional array
-                    retVal.SetValue(aString, i);
-                    int length = pairBuilder.Length;
+                    retVal.SetValue(pairBuilder.ToString(), i);
                     // Builder is reused across pairs, so it is emptied after each entry; a throw
                     // before this line leaves text behind that prefixes the next entry.
-                    pairBuilder.Remove(0, length);
+                    pairBuilder.Remove(0, pairBuilder.Length);
                 }
                 catch (Exception exception)
                 {

@@ -22,8 +22,7 @@ namespace Renvinix.Common.GStatistics
         {
             lock (m_locker)
             {
-                KeyValuePair<string, string> pair = new KeyValuePair<string, string>(id, extraInfo);
-                m_pairs.Add(pair);
+                m_pairs.Add(new KeyValuePair<string, string>(id, extraInfo));
             }
         }
 
@@ -50,8 +49,7 @@ namespace Renvinix.Common.GStatistics
         {
             lock (m_locker)
             {
-                KeyValuePair<string, string> pair = new KeyValuePair<string, string>(id, extraInfo);
-                m_pairs.Remove(pair);
+                m_pairs.Remove(new KeyValuePair<string, string>(id, extraInfo));
             }
         }
 

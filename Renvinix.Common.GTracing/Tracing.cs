@@ -72,9 +72,7 @@ namespace Renvinix.Common.GTracing
 			ListenerSettings objLS = null;
 			try
 			{
-				ListenersSettings objLSs = ListenersSettings;
-				
-				foreach(ListenerSettings objL in objLSs.Listeners)
+				foreach(ListenerSettings objL in ListenersSettings.Listeners)
 				{
 					// Both names must match exactly, and a null name matches only null.
 					if(objL.AssemblyName == in_sImplementalAssembly && objL.TypeName == in_sListenerTypeName) // found necessary item

@@ -280,11 +280,7 @@ namespace Renvinix.Common.GTxtListener
 
 
 
-			in_sLogFilename = objInitializeDataCollection["initializeData"];
-
-
-
-			string sLogFilename = in_sLogFilename;
+			string sLogFilename = objInitializeDataCollection["initializeData"];
 
 
 

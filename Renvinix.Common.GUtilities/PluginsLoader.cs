@@ -37,9 +37,7 @@ namespace Renvinix.Common.GUtilities
         {
             object returnValue = null;
 
-            Type[] types = in_Assembly.GetExportedTypes();
-
-            foreach (Type type in types)
+            foreach (Type type in in_Assembly.GetExportedTypes())
             {
                 // GetInterface accepts a simple name too, so the full-name comparison below is
                 // what restricts the match to the fully qualified name.
@@ -49,10 +47,9 @@ namespace Renvinix.Common.GUtilities
                 // and the interface itself has the specified name
                 if (interfaceType != null && type.IsClass && (interfaceType.FullName == in_sInterfaceName))
                 {
-                    string typeName = type.FullName;
                     // The first match wins; the order of GetExportedTypes decides which class is
                     // created when several implement the interface.
-                    returnValue = in_Assembly.CreateInstance(typeName);
+                    returnValue = in_Assembly.CreateInstance(type.FullName);
                     break;
                 }
             }
@@ -66,16 +63,12 @@ namespace Renvinix.Common.GUtilities
         /// </summary>
         public static object Activate(string in_sAssembly, string in_sTypeName)
         {
-            object returnValue = AppDomain.CurrentDomain.CreateInstanceAndUnwrap(in_sAssembly, in_sTypeName);
-
-            return returnValue;
+            return AppDomain.CurrentDomain.CreateInstanceAndUnwrap(in_sAssembly, in_sTypeName);
         }
 
         public static object Activate(Assembly in_oAssembly, string in_sTypeName)
         {
-            object returnValue = in_oAssembly.CreateInstance(in_sTypeName);
-
-            return returnValue;
+            return in_oAssembly.CreateInstance(in_sTypeName);
         }
 
         /// <summary>

@@ -98,8 +98,7 @@ namespace Renvinix.Common.GUtilities
 			get
 			{
 				// Counts processes with this name, including the current one when the names match.
-				Process[] processes = GetProcesses();
-				return processes.Length;
+				return GetProcesses().Length;
 			}
 		}
 
@@ -183,8 +182,7 @@ namespace Renvinix.Common.GUtilities
                     // already true by then, and every key is closed.
                     object oServiceType = subKey.GetValue("Type");
                     subKey.Close();
-                    int iServiceTypeValue = (int)oServiceType;
-                    out_bInteractWithDesktop = iServiceTypeValue == 0x110;
+                    out_bInteractWithDesktop = (int)oServiceType == 0x110;
                 }
             }
             catch (Exception e)
@@ -289,8 +287,7 @@ namespace Renvinix.Common.GUtilities
 					Trace.WriteLineIf(TraceConfig.TraceInfo, "Assign process(" +  m_szName + 
 								") to processor(" + in_uiNumProcessor.ToString() + ") bitmask=" + uiBitmask.ToString());
                     
-					IntPtr ip = new System.IntPtr( uiBitmask );
-					in_Process.ProcessorAffinity = ip;
+					in_Process.ProcessorAffinity = new IntPtr( uiBitmask );
 				}
 			}
 			catch (Exception e)
